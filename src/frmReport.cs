@@ -170,7 +170,7 @@ namespace RelatorioFastReport
 
         private void ImprimirGrafico(TiposDeGraficoReport tipoGrafico, DataTable emitente, params Grafico[] dadosGrafico)
         {
-            report = MontarReport(null, dadosGrafico.Select(x => x.DataTable).Concat(new[] { emitente }).ToArray());
+            report = MontarReport(Resources.Grafico, dadosGrafico.Select(x => x.DataTable).Concat(new[] { emitente }).ToArray());
 
             DataSourceBase dsPrimario = report.Dictionary.DataSources.Cast<DataSourceBase>().FirstOrDefault(x => dadosGrafico.Select(y => y.NomeTabela).Contains(x.Name));
             // This is the first data source whose name belongs to a Grafico other than the primary
@@ -226,7 +226,9 @@ namespace RelatorioFastReport
             PrinterSettings tmp = null;
             if (report.ShowPrintDialog(out tmp))
             {
+                PreCompile(this, new FastReportEventArgs(report));
                 report.Print();
+                PosCompile(this, new FastReportEventArgs(report));
             }
         }
 
@@ -238,7 +240,9 @@ namespace RelatorioFastReport
                 return;
             }
             report.Preview = frpViewer;
+            PreCompile(this, new FastReportEventArgs(report));
             report.Show();
+            PosCompile(this, new FastReportEventArgs(report));
 
             BringToFront();
             Show();
@@ -249,7 +253,9 @@ namespace RelatorioFastReport
             // The export below goes through frpViewer.Report, so the viewer is assigned before
             // Prepare.
             report.Preview = frpViewer;
+            PreCompile(this, new FastReportEventArgs(report));
             report.Prepare();
+            PosCompile(this, new FastReportEventArgs(report));
             MemoryStream memoryStream = new MemoryStream();
             using (FastReport.Export.Pdf.PDFExport pdfExport = new FastReport.Export.Pdf.PDFExport())
             {
