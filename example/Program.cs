@@ -14,29 +14,28 @@ namespace Exemplo
         [STAThread]
         private static void Main(string[] args)
         {
-            frmReport janela;
-            if (args.Length > 0 && args[0] == "grafico")
-            {
-                janela = new frmReport(TiposDeGraficoReport.Barra, Tabela("Emitente", "Nome", "Loja Exemplo"),
-                    new Grafico(Tabela("Vendas", "Campo,Valor", "Jan", 120, "Fev", 150)),
-                    new Grafico(Tabela("Metas", "Campo,Valor", "Jan", 100, "Fev", 160), "Vendas.Metas"));
-            }
-            else
-            {
-                byte[] modelo = File.ReadAllBytes(Path.Combine(Application.StartupPath, "Exemplo.frx"));
-                janela = new frmReport(modelo, Tabela("Clientes", "Id,Nome", 1, "Ana", 2, "Bruno"),
-                        Tabela("Pedidos", "ClienteId,Produto", 1, "Livro", 2, "Caneta", 1, "Mochila"))
+            frmReport janela = args.FirstOrDefault() == "grafico"
+                ? JanelaGrafico()
+                : new frmReport(File.ReadAllBytes(Path.Combine(Application.StartupPath, "Exemplo.frx")), Tabelas())
                     .AddVariaveis("Empresa", "Loja Exemplo")
                     .AddRelations("Clientes", "Pedidos", "Id", "ClienteId")
                     .EstiloFonte(TamanhoFonte.Normal);
-            }
-
             janela.ImprimirEmTela();
             Application.Run(janela);
         }
 
+        internal static frmReport JanelaGrafico() => new frmReport(TiposDeGraficoReport.Barra, Tabela("Emitente", "Nome", "Loja Exemplo"),
+            new Grafico(Tabela("Vendas", "Campo,Valor", "Jan", 120, "Fev", 150)),
+            new Grafico(Tabela("Metas", "Campo,Valor", "Fev", 160, "Jan", 100), "Vendas.Metas"));
+
+        internal static DataTable[] Tabelas() => new[]
+        {
+            Tabela("Clientes", "Id,Nome", 1, "Ana", 2, "Bruno"),
+            Tabela("Pedidos", "ClienteId,Produto", 1, "Livro", 2, "Caneta", 1, "Mochila")
+        };
+
         // The values fill the columns row after row.
-        private static DataTable Tabela(string nome, string colunas, params object[] valores)
+        internal static DataTable Tabela(string nome, string colunas, params object[] valores)
         {
             var tabela = new DataTable(nome);
             string[] nomes = colunas.Split(',');

@@ -5,8 +5,7 @@ namespace GENOMA.Modelos
 {
     public class Grafico
     {
-        // nomeTabelaRelation is the data path the series reads, such as "Vendas.Metas" for a table
-        // reached from Vendas through the relation; by default the table's own name.
+        // The series reads nomeTabelaRelation, e.g. "Vendas.Metas" for Metas reached from Vendas.
         public Grafico(DataTable dataTable, string nomeTabelaRelation = null)
         {
             DataTable = dataTable;

@@ -1,5 +1,5 @@
 // Stand-in for the FastReport library, which no registry here serves: only the members that
-// frmReport calls, laying a plain XML template out as lines of text on A4 pages.
+// frmReport calls. It lays a plain XML template out as lines of text on A4 pages.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using FastReport.Data;
+using FastReport.DataVisualization.Charting;
 using FastReport.Export.Pdf;
 using FastReport.MSChart;
 using FastReport.Preview;
@@ -26,27 +27,23 @@ namespace FastReport
         internal string Text, Style;
         internal Font Fonte;
 
-        public string Name { get; set; }
-        public Base Parent { get; set; }
-        public string Tag { get; set; }
+        public string Name, Tag;
+        public Base Parent;
 
         internal IEnumerable<Base> Todos() => Objetos.SelectMany(o => new[] { o }.Concat(o.Todos()));
     }
 
     public class DataBand : Base
     {
-        public DataSourceBase DataSource { get; set; }
+        public DataSourceBase DataSource;
     }
 
     public class Parameter : Base
     {
-        public Parameter(string name)
-        {
-            Name = name;
-        }
+        public Parameter(string name) => Name = name;
 
-        public Type DataType { get; set; }
-        public object Value { get; set; }
+        public Type DataType;
+        public object Value;
     }
 
     public class StyleCollection : Dictionary<string, Font>
@@ -60,7 +57,7 @@ namespace FastReport
 
     public class PrintSettings
     {
-        public bool ShowDialog { get; set; } = true;
+        public bool ShowDialog = true;
     }
 
     internal class Linha
@@ -74,6 +71,7 @@ namespace FastReport
     {
         internal const float Largura = 595, Altura = 842, Margem = 40;
         internal List<List<Linha>> Paginas = new List<List<Linha>>();
+        private float y;
         private PreviewControl preview;
         private PrinterSettings impressora;
 
@@ -86,11 +84,7 @@ namespace FastReport
         public PreviewControl Preview
         {
             get => preview;
-            set
-            {
-                preview = value;
-                value.Report = this;
-            }
+            set => (preview = value).Report = this;
         }
 
         public void Load(Stream stream) => Carregar(XElement.Load(stream), this);
@@ -118,7 +112,7 @@ namespace FastReport
 
         public void ApplyStyles()
         {
-            foreach (Base objeto in Todos().Where(o => o.Style != null && Styles.ContainsKey(o.Style)))
+            foreach (Base objeto in Todos().Where(o => Styles.ContainsKey(o.Style ?? "")))
                 objeto.Fonte = Styles[objeto.Style];
         }
 
@@ -127,78 +121,68 @@ namespace FastReport
         public void Prepare()
         {
             Dictionary.DataSources.ForEach(d => d.Linha = d.Tabela.Rows.Cast<DataRow>().FirstOrDefault());
-            var linhas = new List<Linha>();
-            Imprimir(this, linhas);
-
             Paginas = new List<List<Linha>> { new List<Linha>() };
-            float y = Margem;
-            foreach (Linha linha in linhas)
-            {
-                float altura = linha.Fonte.SizeInPoints * 1.5f;
-                if (y + altura > Altura - 2 * Margem && Paginas.Last().Any())
-                {
-                    Paginas.Add(new List<Linha>());
-                    y = Margem;
-                }
-                linha.Y = y;
-                y += altura;
-                Paginas.Last().Add(linha);
-            }
+            y = Margem;
+            Imprimir(this, null);
             for (int i = 0; i < Paginas.Count; i++)
-                Paginas[i].Add(new Linha { Texto = string.Format(Res.Get("Pagina", "Page {0} of {1}"), i + 1, Paginas.Count), Fonte = SystemFonts.DefaultFont, Y = Altura - Margem });
+                Paginas[i].Add(new Linha { Texto = string.Format(Res.Pagina, i + 1, Paginas.Count), Fonte = SystemFonts.DefaultFont, Y = Altura - Margem });
         }
 
-        private void Imprimir(Base objeto, List<Linha> linhas)
+        private void Adicionar(string texto, Font fonte)
+        {
+            fonte = fonte ?? SystemFonts.DefaultFont;
+            if (y + fonte.SizeInPoints * 1.5f > Altura - 2 * Margem && Paginas.Last().Any())
+            {
+                Paginas.Add(new List<Linha>());
+                y = Margem;
+            }
+            Paginas.Last().Add(new Linha { Texto = texto, Fonte = fonte, Y = y });
+            y += fonte.SizeInPoints * 1.5f;
+        }
+
+        private void Imprimir(Base objeto, DataSourceBase externa)
         {
             DataSourceBase fonte = (objeto as DataBand)?.DataSource;
-            var grafico = objeto as MSChartObject;
             if (fonte != null)
             {
-                Base acima = objeto.Parent;
-                while (acima != null && (acima as DataBand)?.DataSource == null)
-                    acima = acima.Parent;
-                DataSourceBase externa = (acima as DataBand)?.DataSource;
-                Relation relacao = Dictionary.Relations.FirstOrDefault(r => r.ChildDataSource == fonte && externa != null && r.ParentDataSource == externa);
+                Relation relacao = Dictionary.Relations.FirstOrDefault(r => r.ChildDataSource == fonte && r.ParentDataSource == externa && externa != null);
                 foreach (DataRow linha in fonte.Tabela.Rows)
                 {
-                    if (relacao != null && Pai(relacao, linha) != relacao.ParentDataSource.Linha)
+                    if (relacao != null && Pai(relacao, linha) != externa.Linha)
                         continue;
                     fonte.Linha = linha;
-                    ImprimirConteudo(objeto, linhas);
+                    ImprimirConteudo(objeto, fonte);
                 }
             }
-            else if (grafico != null)
+            else if (objeto is MSChartObject grafico)
             {
                 foreach (MSChartSeries serie in grafico.Series)
                 {
-                    IEnumerable<string> pontos = grafico.DataSource.Tabela.Rows.Cast<DataRow>().Select(linha =>
+                    Adicionar($"{serie.SeriesSettings.Name} ({serie.SeriesSettings.ChartType}): " + string.Join("; ", grafico.DataSource.Tabela.Rows.Cast<DataRow>().Select(linha =>
                     {
                         grafico.DataSource.Linha = linha;
                         return Avaliar(serie.XValue) + "=" + Avaliar(serie.YValue1);
-                    });
-                    linhas.Add(new Linha { Texto = $"{serie.SeriesSettings.Name} ({serie.SeriesSettings.ChartType}): {string.Join("; ", pontos)}", Fonte = serie.SeriesSettings.Font });
+                    })), serie.SeriesSettings.Font);
                 }
             }
             else
             {
-                ImprimirConteudo(objeto, linhas);
+                ImprimirConteudo(objeto, externa);
             }
         }
 
-        private void ImprimirConteudo(Base objeto, List<Linha> linhas)
+        private void ImprimirConteudo(Base objeto, DataSourceBase externa)
         {
             if (objeto.Text != null)
-                linhas.Add(new Linha { Texto = Avaliar(objeto.Text), Fonte = objeto.Fonte ?? SystemFonts.DefaultFont });
-            objeto.Objetos.ForEach(o => Imprimir(o, linhas));
+                Adicionar(Avaliar(objeto.Text), objeto.Fonte);
+            objeto.Objetos.ForEach(o => Imprimir(o, externa));
         }
 
-        // [Nome] is a parameter, [Tabela.Campo] a column of the current row and [Filho.Pai.Campo] a
-        // column of the parent row that the relation reaches from the child's current row.
         private string Avaliar(string texto) => Regex.Replace(texto, @"\[([^\]]+)\]", m =>
         {
             string[] nomes = m.Groups[1].Value.Split('.');
             if (nomes.Length == 1)
-                return Parameters.FirstOrDefault(p => p.Name == nomes[0])?.Value?.ToString() ?? "";
+                return Parameters.FirstOrDefault(p => p.Name == nomes[0])?.Value?.ToString();
             DataSourceBase fonte = Dictionary.DataSources.FirstOrDefault(d => d.Name == nomes[0]);
             DataRow linha = fonte?.Linha;
             for (int i = 1; i < nomes.Length - 1 && linha != null; i++)
@@ -224,18 +208,14 @@ namespace FastReport
         public void Show()
         {
             Prepare();
-            Preview.AutoScrollMinSize = new Size((int)(Largura * 4 / 3) + 2 * Preview.PageOffset.X, (int)(Altura * 4 / 3 + Preview.PageOffset.Y) * Paginas.Count);
+            Preview.AutoScrollMinSize = new Size(820, 1130 * Paginas.Count);
             Preview.Invalidate();
         }
 
         public bool ShowPrintDialog(out PrinterSettings printerSettings)
         {
-            using (var dialogo = new PrintDialog { PrinterSettings = new PrinterSettings() })
-            {
-                bool escolheu = dialogo.ShowDialog() == DialogResult.OK;
-                printerSettings = impressora = dialogo.PrinterSettings;
-                return escolheu;
-            }
+            printerSettings = impressora = new PrinterSettings();
+            return new PrintDialog { PrinterSettings = impressora }.ShowDialog() == DialogResult.OK;
         }
 
         public void Print()
@@ -244,15 +224,13 @@ namespace FastReport
                 return;
             Prepare();
             int pagina = 0;
-            using (var documento = new PrintDocument { PrinterSettings = impressora ?? new PrinterSettings(), PrintController = new StandardPrintController() })
+            var documento = new PrintDocument { PrinterSettings = impressora ?? new PrinterSettings() };
+            documento.PrintPage += (s, e) =>
             {
-                documento.PrintPage += (s, e) =>
-                {
-                    Desenhar(e.Graphics, pagina, 0, 0);
-                    e.HasMorePages = ++pagina < Paginas.Count;
-                };
-                documento.Print();
-            }
+                Desenhar(e.Graphics, pagina, 0, 0);
+                e.HasMorePages = ++pagina < Paginas.Count;
+            };
+            documento.Print();
         }
 
         public void Export(PDFExport export, Stream stream)
@@ -261,24 +239,14 @@ namespace FastReport
             documento.Options.NoCompression = !export.Compressed;
             foreach (List<Linha> pagina in Paginas)
             {
-                PdfPage pdfPage = documento.AddPage();
-                using (XGraphics grafico = XGraphics.FromPdfPage(pdfPage))
-                    foreach (Linha linha in pagina)
-                        grafico.DrawString(linha.Texto, new XFont(linha.Fonte.Name, linha.Fonte.SizeInPoints), XBrushes.Black, Margem, linha.Y, XStringFormats.TopLeft);
+                XGraphics grafico = XGraphics.FromPdfPage(documento.AddPage());
+                foreach (Linha linha in pagina)
+                    grafico.DrawString(linha.Texto, new XFont(linha.Fonte.Name, linha.Fonte.SizeInPoints), XBrushes.Black, Margem, linha.Y, XStringFormats.TopLeft);
             }
             documento.Save(stream, false);
         }
 
-        public void Design()
-        {
-            using (var janela = new Form { Text = "Design" })
-            {
-                var lista = new ListBox { Dock = DockStyle.Fill };
-                lista.Items.AddRange(Todos().Select(o => $"{o.GetType().Name} {o.Name} {o.Text}").ToArray());
-                janela.Controls.Add(lista);
-                janela.ShowDialog();
-            }
-        }
+        public void Design() => new Form { Text = "Design", Controls = { new ListBox { Dock = DockStyle.Fill, DataSource = Todos().Select(o => $"{o.GetType().Name} {o.Name} {o.Text}").ToList() } } }.ShowDialog();
     }
 
     [Flags]
@@ -295,5 +263,131 @@ namespace FastReport
     public enum PreviewExports
     {
         Pdf
+    }
+}
+namespace FastReport.Data
+{
+    public class DataSourceBase : Base
+    {
+        internal DataTable Tabela;
+        internal DataRow Linha;
+    }
+
+    public class Relation : Base
+    {
+        public string Alias;
+        public DataSourceBase ParentDataSource, ChildDataSource;
+        public string[] ParentColumns, ChildColumns;
+    }
+
+    public class Dictionary : Base
+    {
+        public List<DataSourceBase> DataSources { get; } = new List<DataSourceBase>();
+        public List<Relation> Relations { get; } = new List<Relation>();
+
+        public void ClearRegisteredData() => DataSources.Clear();
+    }
+}
+
+namespace FastReport.Utils
+{
+    public enum UIStyle
+    {
+        VisualStudio2010
+    }
+
+    // A locale holds the preview's page caption.
+    public static class Res
+    {
+        internal static string Pagina = "Page {0} of {1}";
+
+        public static void LoadLocale(Stream stream) => Pagina = new StreamReader(stream).ReadToEnd().Trim();
+    }
+}
+
+namespace FastReport.Preview
+{
+    public class PreviewControl : UserControl
+    {
+        public PreviewControl()
+        {
+            AutoScroll = true;
+        }
+
+        public PreviewButtons Buttons;
+        public PreviewClouds Clouds;
+        public PreviewExports Exports;
+        public Point PageOffset;
+        public string SaveInitialDirectory;
+        public UIStyle UIStyle;
+        public Report Report;
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            float escala = 72 / e.Graphics.DpiX, y = (AutoScrollPosition.Y + PageOffset.Y) * escala;
+            for (int i = 0; i < (Report?.Paginas.Count ?? 0); i++, y += Report.Altura + PageOffset.Y * escala)
+                Report.Desenhar(e.Graphics, i, (AutoScrollPosition.X + PageOffset.X) * escala, y);
+        }
+    }
+}
+
+namespace FastReport.Export.Pdf
+{
+    public class PDFExport : IDisposable
+    {
+        static PDFExport()
+        {
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver = new PdfSharp.Snippets.Font.FailsafeFontResolver();
+        }
+
+        public bool ShowProgress, Compressed, AllowPrint, EmbeddingFonts;
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
+namespace FastReport.MSChart
+{
+    public class MSChartSeries
+    {
+        public string XValue, YValue1;
+        public Series SeriesSettings;
+    }
+
+    public class MSChartObject : Base
+    {
+        public Chart Chart { get; } = new Chart();
+        public List<MSChartSeries> Series { get; } = new List<MSChartSeries>();
+        public DataSourceBase DataSource;
+
+        public void AddSeries(SeriesChartType chartType)
+        {
+            var serie = new Series { ChartType = chartType };
+            Chart.Series.Add(serie);
+            Series.Add(new MSChartSeries { SeriesSettings = serie });
+        }
+    }
+}
+
+namespace FastReport.DataVisualization.Charting
+{
+    public enum SeriesChartType
+    {
+        Column, Spline
+    }
+
+    public class Series
+    {
+        public string Name;
+        public SeriesChartType ChartType;
+        public int BorderWidth;
+        public Font Font;
+    }
+
+    public class Chart
+    {
+        public List<Series> Series { get; } = new List<Series>();
     }
 }
