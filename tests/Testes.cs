@@ -6,7 +6,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using GENOMA.Modelos.Enums;
 using RelatorioFastReport;
@@ -28,9 +27,9 @@ namespace Testes
         }
 
         // Answers each modal dialog that opens with its OK (or Cancel) button, after preencher.
-        private static System.Windows.Forms.Timer Responder(List<Form> vistos, bool aceitar, Action<Form> preencher = null)
+        private static Timer Responder(List<Form> vistos, bool aceitar, Action<Form> preencher = null)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 300, Enabled = true };
+            var timer = new Timer { Interval = 300, Enabled = true };
             timer.Tick += (s, e) =>
             {
                 Form dialogo = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && !vistos.Contains(f));
@@ -120,8 +119,8 @@ namespace Testes
                 relatorio.ImprimirEmImpressora();
             Assert.Equal(2, vistos.Count);
             for (int i = 0; i < 100 && Directory.GetFiles(pasta).Length == 0; i++)
-                Thread.Sleep(300);
-            Thread.Sleep(2000);
+                System.Threading.Thread.Sleep(300);
+            System.Threading.Thread.Sleep(2000);
             Assert.Contains("|Bruno|", Texto(File.ReadAllBytes(Directory.GetFiles(pasta).Single())));
         }
 
