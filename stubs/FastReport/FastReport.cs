@@ -265,6 +265,7 @@ namespace FastReport
         Pdf
     }
 }
+
 namespace FastReport.Data
 {
     public class DataSourceBase : Base
