@@ -24,7 +24,7 @@ namespace Exemplo
             Application.Run(janela);
         }
 
-        internal static frmReport JanelaGrafico() => new frmReport(TiposDeGraficoReport.Barra, Tabela("Emitente", "Nome", "Loja Exemplo"),
+        internal static frmReport JanelaGrafico(TiposDeGraficoReport tipo = TiposDeGraficoReport.Barra) => new frmReport(tipo, Tabela("Emitente", "Nome", "Loja Exemplo"),
             new Grafico(Tabela("Vendas", "Campo,Valor", "Jan", 120, "Fev", 150)),
             new Grafico(Tabela("Metas", "Campo,Valor", "Fev", 160, "Jan", 100), "Vendas.Metas"));
 

@@ -32,7 +32,7 @@ namespace RelatorioFastReport
         private Dictionary<TiposDeGraficoReport, SeriesChartType> dicChart = new Dictionary<TiposDeGraficoReport, SeriesChartType>()
         {
             {TiposDeGraficoReport.Barra, SeriesChartType.Column}
-          , {TiposDeGraficoReport.Pizza, SeriesChartType.Spline}
+          , {TiposDeGraficoReport.Pizza, SeriesChartType.Pie}
         };
 
         public frmReport(TiposDeGraficoReport tipoGrafico, DataTable emitente, params Grafico[] dadosGrafico)
@@ -288,13 +288,15 @@ namespace RelatorioFastReport
             {
                 e.Handled = true;
 
-                var sfd = new SaveFileDialog() { Filter = "Arquivos PDF (*.pdf)|*.pdf" };
-                if (sfd.ShowDialog() == DialogResult.Cancel)
-                    return;
+                using (var sfd = new SaveFileDialog() { Filter = "Arquivos PDF (*.pdf)|*.pdf" })
+                {
+                    if (sfd.ShowDialog() == DialogResult.Cancel)
+                        return;
 
-                string pathSave = sfd.FileName;
-                // An existing file at the chosen path is overwritten.
-                File.WriteAllBytes(pathSave, ObterPDF());
+                    string pathSave = sfd.FileName;
+                    // An existing file at the chosen path is overwritten.
+                    File.WriteAllBytes(pathSave, ObterPDF());
+                }
             }
         }
     }

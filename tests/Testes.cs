@@ -82,6 +82,7 @@ namespace Testes
         public void GraficoTemUmaSeriePorTabela()
         {
             Assert.StartsWith("Loja Exemplo|Vendas (Column): Jan=120; Fev=150|Metas (Column): Jan=100; Fev=160|", Texto(JanelaGrafico().ObterPDF()));
+            Assert.Contains("(Pie)", Texto(JanelaGrafico(TiposDeGraficoReport.Pizza).ObterPDF()));
         }
 
         [Fact]

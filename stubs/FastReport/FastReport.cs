@@ -236,7 +236,6 @@ namespace FastReport
         public void Export(PDFExport export, Stream stream)
         {
             var documento = new PdfDocument();
-            documento.Options.NoCompression = !export.Compressed;
             foreach (List<Linha> pagina in Paginas)
             {
                 XGraphics grafico = XGraphics.FromPdfPage(documento.AddPage());
@@ -310,11 +309,6 @@ namespace FastReport.Preview
 {
     public class PreviewControl : UserControl
     {
-        public PreviewControl()
-        {
-            AutoScroll = true;
-        }
-
         public PreviewButtons Buttons;
         public PreviewClouds Clouds;
         public PreviewExports Exports;
@@ -376,7 +370,7 @@ namespace FastReport.DataVisualization.Charting
 {
     public enum SeriesChartType
     {
-        Column, Spline
+        Column, Pie
     }
 
     public class Series
