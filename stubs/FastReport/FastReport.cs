@@ -215,7 +215,8 @@ namespace FastReport
         public bool ShowPrintDialog(out PrinterSettings printerSettings)
         {
             printerSettings = impressora = new PrinterSettings();
-            return new PrintDialog { PrinterSettings = impressora }.ShowDialog() == DialogResult.OK;
+            using (var dialogo = new PrintDialog { PrinterSettings = impressora })
+                return dialogo.ShowDialog() == DialogResult.OK;
         }
 
         public void Print()
