@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -223,8 +222,7 @@ namespace RelatorioFastReport
             // Print() below must not show a second dialog after ShowPrintDialog has already asked.
             report.PrintSettings.ShowDialog = false;
 
-            PrinterSettings tmp = null;
-            if (report.ShowPrintDialog(out tmp))
+            if (report.ShowPrintDialog(out _))
             {
                 PreCompile(this, new FastReportEventArgs(report));
                 report.Print();
