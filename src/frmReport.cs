@@ -159,11 +159,11 @@ namespace RelatorioFastReport
         {
             report = MontarReport(arquivoFrx, dt);
 
-            foreach (var dataSource in report.Dictionary.DataSources)
+            foreach (DataSourceBase dataSource in report.Dictionary.DataSources)
             {
                 // A DataBand is rebound when its Tag equals a data source name. Bands whose Tag
                 // matches nothing keep their template binding.
-                report.AllObjects?.Cast<Base>()?.Where(x => x is DataBand && ((DataBand)x).Tag == ((Base)dataSource).Name)?.Cast<DataBand>()?.ToList()?.ForEach(dataBand => dataBand.DataSource = (DataSourceBase)dataSource);
+                report.AllObjects?.OfType<DataBand>().Where(x => x.Tag == dataSource.Name).ToList().ForEach(dataBand => dataBand.DataSource = dataSource);
             }
         }
 
