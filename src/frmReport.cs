@@ -291,9 +291,8 @@ namespace RelatorioFastReport
                     if (sfd.ShowDialog() == DialogResult.Cancel)
                         return;
 
-                    string pathSave = sfd.FileName;
                     // An existing file at the chosen path is overwritten.
-                    File.WriteAllBytes(pathSave, ObterPDF());
+                    File.WriteAllBytes(sfd.FileName, ObterPDF());
                 }
             }
         }
